@@ -1,0 +1,8 @@
+using System.Web;
+
+namespace CargoExchangeEway.Models
+{
+    public class Class1
+    {
+    }
+}
