@@ -14,7 +14,7 @@ public class operation
 
     NpgsqlTransaction trans = null;
 
-    public string ConnectionString = "Server=172.16.139.210;Port=5432;Database=cargoexchangedb;User Id=postgres;Password=<password>;SslMode=Disable;Pooling=true;Maximum Pool Size=200;Timeout=1000;CommandTimeout=3000";
+    public string ConnectionString = System.Configuration.ConfigurationManager.ConnectionStrings["cargoexchangedb"].ConnectionString;
 
     
 
