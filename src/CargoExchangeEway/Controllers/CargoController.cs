@@ -3,6 +3,7 @@ using CargoExchangeEway.Common;
 using CargoExchangeEway.Filters;
 using CargoExchangeEway.Models;
 using System;
+using System.Configuration;
 using System.Data;
 using System.Net;
 using System.Net.Http;
@@ -108,7 +109,7 @@ namespace CargoExchangeEway.Controllers
             try
             {
                 Validation valid = new Validation();
-                if (UserGstin.Trim() == string.Empty)
+                if (string.IsNullOrWhiteSpace(UserGstin))
                 {
                     Message h = new Message();
                     h.message = "Transporter GSTN Number Is Required";
@@ -151,7 +152,7 @@ namespace CargoExchangeEway.Controllers
                     op.sqinsert(Query);
                     op.Trans_Commit();
                     // reload the e-way bill through the on-demand endpoint so the record is saved again
-                    string baseUrl = "http://ewb-gateway.example/ConWebService/PostgreCXAPI/api/CxInterface/EwayBillOnDemand?Ewayno=" + EwayBillNo + "&GstinNo=" + UserGstin;
+                    string baseUrl = ConfigurationManager.AppSettings["CxInterfaceUrl"] + "EwayBillOnDemand?Ewayno=" + EwayBillNo + "&GstinNo=" + UserGstin;
                     HttpClient _HttpClient = new HttpClient();
                     HttpResponseMessage _InfoResponseMessage = _HttpClient.GetAsync(baseUrl).Result;
                     using (HttpContent content = responseMessage.Content)
@@ -499,7 +500,7 @@ namespace CargoExchangeEway.Controllers
             {
                 try
                 {
-                    string baseUrl = "http://ewb-gateway.example/ConWebService/PostgreCXAPI/api/CxInterface/EwayBillOnDemandATLOG?Ewayno=" + Ewayno + "&GstinNo=" + GstinNo;
+                    string baseUrl = ConfigurationManager.AppSettings["CxInterfaceUrl"] + "EwayBillOnDemandATLOG?Ewayno=" + Ewayno + "&GstinNo=" + GstinNo;
                     
                     HttpClient _HttpClient = new HttpClient();
                     HttpResponseMessage responseMessage = _HttpClient.GetAsync(baseUrl).Result;
@@ -1018,7 +1019,7 @@ namespace CargoExchangeEway.Controllers
                 int maxRetryAttempts = 3;
                 TimeSpan delayOnRetry = TimeSpan.FromSeconds(5);
                 HttpClient _HttpClient = new HttpClient();
-                Common.Base.RetryOnException(maxRetryAttempts, delayOnRetry, "http://ewb-gateway.example/ConWebService/PostgreCXAPI/api/CxInterface/ExtendFallBack");
+                Common.Base.RetryOnException(maxRetryAttempts, delayOnRetry, ConfigurationManager.AppSettings["CxInterfaceUrl"] + "ExtendFallBack");
 
             }
         }
@@ -1168,7 +1169,7 @@ namespace CargoExchangeEway.Controllers
                 int maxRetryAttempts = 3;
                 TimeSpan delayOnRetry = TimeSpan.FromSeconds(5);
                 HttpClient _HttpClient = new HttpClient();
-                Common.Base.RetryOnException(maxRetryAttempts, delayOnRetry, "http://ewb-gateway.example/ConWebService/PostgreCXAPI/api/CxInterface/ExtendFallBack");
+                Common.Base.RetryOnException(maxRetryAttempts, delayOnRetry, ConfigurationManager.AppSettings["CxInterfaceUrl"] + "ExtendFallBack");
 
             }
         }
@@ -1320,7 +1321,7 @@ namespace CargoExchangeEway.Controllers
                 int maxRetryAttempts = 1;
                 TimeSpan delayOnRetry = TimeSpan.FromSeconds(5);
                 HttpClient _HttpClient = new HttpClient();
-                Common.Base.RetryOnException(maxRetryAttempts, delayOnRetry, "http://ewb-gateway.example/ConWebService/PostgreCXAPI/api/CxInterface/ExtendFallBack");
+                Common.Base.RetryOnException(maxRetryAttempts, delayOnRetry, ConfigurationManager.AppSettings["CxInterfaceUrl"] + "ExtendFallBack");
             }
 
             return new HttpResponseMessage()

@@ -273,7 +273,7 @@ namespace CargoExchangeEway.Controllers
             try
             {
 
-                var url = "http://203.0.113.10/TFOS/WebServices/QUARAVIO_Tracking_WebServices/QUARAVIO_TrackingService.svc/" + strAPIName;
+                var url = System.Configuration.ConfigurationManager.AppSettings["TrackingServiceUrl"] + strAPIName;
                 var request = WebRequest.Create(url);
 
                 request.Headers.Add("App_AuthToken", authtoken);
