@@ -17,6 +17,7 @@ need=()
 [ -x /usr/bin/mod-mono-server4 ] || need+=(mono-apache-server4)
 [ -x $PG_BIN/initdb ] || need+=(postgresql-15)
 command -v curl >/dev/null || need+=(curl)
+command -v ora2pg >/dev/null || need+=(ora2pg)
 if [ ${#need[@]} -gt 0 ]; then
     apt-get update -q
     DEBIAN_FRONTEND=noninteractive apt-get install -y -q "${need[@]}"

@@ -1,8 +1,12 @@
 // Stand-in for the Oracle-compatible PostgreSQL server that the service's SQL was written for: it relays the
 // PostgreSQL protocol both ways between the service and the real PostgreSQL, and turns the bare word SYSDATE, which
 // PostgreSQL does not parse, into LOCALTIMESTAMP(0) in the SQL text of Query ('Q') and Parse ('P') messages.
-// Nothing else is translated; oracle.sql beside it adds TRUNC(timestamp).
+// A statement with Oracle's (+) outer joins goes whole through Debian's ora2pg instead, which translates them, NVL,
+// SYSDATE, TRUNC and subqueries without alias; before that, (+ ) is written (+) and the empty literal '' is NULL, as
+// Oracle means it. oracle.sql beside it adds what Oracle has and PostgreSQL lacks: TRUNC(timestamp), one-argument
+// TO_DATE, || of dates and a timestamp less a date.
 using System.Buffers.Binary;
+using System.Diagnostics;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -14,6 +18,8 @@ static class PgRelay
 {
     const int SslRequest = 80877103, GssEncRequest = 80877104;
     static readonly Regex SysDate = new(@"\bSYSDATE\b", RegexOptions.IgnoreCase);
+    static readonly Regex OuterJoin = new(@"\(\+\s*\)"), Literal = new("'(?:[^']|'')*'");
+    static readonly Regex Ora2PgHeader = new(@"^(--|SET client_encoding|\\set ).*$", RegexOptions.Multiline);
 
     public static async Task Run(int listenPort, int serverPort)
     {
@@ -74,8 +80,29 @@ static class PgRelay
     {
         int end = Array.IndexOf(body, (byte)0, start);
         string sql = Encoding.UTF8.GetString(body, start, end - start);
-        string rewritten = SysDate.Replace(sql, "LOCALTIMESTAMP(0)");
+        string rewritten = OuterJoin.IsMatch(sql)
+            ? Ora2Pg(Literal.Replace(OuterJoin.Replace(sql, "(+)"), literal => literal.Value == "''" ? "NULL" : literal.Value))
+            : SysDate.Replace(sql, "LOCALTIMESTAMP(0)");
         return rewritten == sql ? body : [.. body.AsSpan(0, start), .. Encoding.UTF8.GetBytes(rewritten), .. body.AsSpan(end)];
+    }
+
+    /// <summary>The statement translated by ora2pg, without the comments and settings that it writes before it.</summary>
+    static string Ora2Pg(string sql)
+    {
+        string folder = Directory.CreateTempSubdirectory("ora2pg").FullName;
+        try
+        {
+            File.WriteAllText(Path.Combine(folder, "in.sql"), sql + ";\n");
+            using (Process ora2pg = Process.Start("ora2pg", ["-t", "QUERY", "-q", "-b", folder, "-i", Path.Combine(folder, "in.sql"), "-o", "out.sql"]))
+            {
+                ora2pg.WaitForExit();
+            }
+            return Ora2PgHeader.Replace(File.ReadAllText(Path.Combine(folder, "out.sql")), "").Trim().TrimEnd(';');
+        }
+        finally
+        {
+            Directory.Delete(folder, true);
+        }
     }
 
     static async Task<byte[]> Read(Stream stream, int count)

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text;
 using Xunit;
 using static CargoExchangeEway.Tests.Service;
@@ -7,10 +8,43 @@ namespace CargoExchangeEway.Tests;
 /// <summary>Jobs 12 and 13: api/CustomerInterface.</summary>
 public class CustomerInterfaceTests
 {
-    [Fact]
-    public async Task ShipmentsWantAPanNumber()
+    static void Shipment(string cnsNo, int bookedDaysAgo, string lorry, int? arrivedDaysAgo = null)
     {
-        var (status, body) = await Get("CustomerInterface/GetCNSDetails?PanNumber=&BranchCode=");
+        Exec("INSERT INTO corer.ct_cns VALUES ($1, 'NGP', CURRENT_DATE - $2, 'F', 'NGP', 'DEL', 'C001')", cnsNo, bookedDaysAgo);
+        Exec("INSERT INTO corer.ct_clndtl VALUES ($1, 'NGP', CURRENT_DATE - $2, $3, 'NGP', CURRENT_DATE - $2)", cnsNo, bookedDaysAgo, "CH" + cnsNo);
+        Exec("INSERT INTO corer.ct_cln (challan_no, branch_branch_code, challan_date, lorry_regis_no, arrival_date) VALUES ($1, 'NGP', CURRENT_DATE - $2, $3, CURRENT_DATE - CAST($4 AS int))",
+            "CH" + cnsNo, bookedDaysAgo, lorry, arrivedDaysAgo);
+    }
+
+    [Fact]
+    public async Task ShipmentsOfTheLastDaysWithVehiclePositionAndDistances()
+    {
+        Exec("TRUNCATE corer.ct_cns, corer.ct_clndtl, corer.ct_cln, corer.ct_unldtl, corer.ct_gps_edi, corer.cm_branch_tlog, corer.cm_branch_misc_tlog, corer.cm_cust");
+        Exec("INSERT INTO corer.cm_cust VALUES ('AAACE1234F', 21.1458, 79.0882, 'NGP', 'C001')");
+        Exec("INSERT INTO corer.cm_branch_tlog VALUES ('NGP', 'Nagpur'), ('DEL', 'Delhi')");
+        Exec("INSERT INTO corer.cm_branch_misc_tlog VALUES ('DEL', 28.7041, 77.1025)");
+        // On the way, last seen at Bhopal today; delivered yesterday at Delhi, where its lorry was unloaded.
+        Shipment("NGP0000101", 2, "MH31AB1234");
+        Shipment("NGP0000102", 4, "MH31CD5678", arrivedDaysAgo: 1);
+        Exec("INSERT INTO corer.ct_unldtl VALUES ('NGP0000102', 'NGP', CURRENT_DATE - 4, CURRENT_DATE - 1, 'DEL')");
+        Exec(@"INSERT INTO corer.ct_gps_edi VALUES ('MH31AB1234', 22.0573, 78.9382, CURRENT_DATE - 1 + time '09:00', NULL, 'Chhindwara'),
+            ('MH31AB1234', 23.2599, 77.4126, CURRENT_DATE + time '00:05', 'Bhopal', NULL),
+            ('MH31CD5678', 28.7041, 77.1025, CURRENT_DATE - 1 + time '08:00', 'Delhi', NULL), ('MH31CD5678', 28.9, 77.3, CURRENT_DATE + time '00:05', 'Sonipat', NULL)");
+
+        var (status, body) = await Get("CustomerInterface/GetCNSDetails?PanNumber=AAACE1234F&BranchCode=NGP");
+        Assert.Equal(200, status);
+        var shipments = Json(body).EnumerateArray().Select(s => new[] { "shipmentNumber", "bookingLocation", "bookingDate", "destination", "vehical", "vehicalLat",
+            "vehicalLocation", "status", "vehicalDistance", "odometer", "dailyTravelDistince" }.Select(name => s.GetProperty(name).GetString()));
+        string Day(int daysAgo, string format) => DateTime.Today.AddDays(-daysAgo).ToString(format, CultureInfo.InvariantCulture).ToUpperInvariant();
+        Assert.Equal(new[]
+        {
+            new[] { "NGP0000102", "Nagpur", Day(4, "dd-MMM-yyyy"), "Delhi", "MH31CD5678", "28.7041", "Delhi", "Deliverd_on " + Day(1, "yyyy-MM-dd") + " 00:00:00", "0", "864", "288" },
+            new[] { "NGP0000101", "Nagpur", Day(2, "dd-MMM-yyyy"), "Delhi", "MH31AB1234", "23.2599", "Bhopal", "On_The_Way", "606", "292", "146" },
+        }, shipments);
+
+        Assert.Equal(body, (await Get("CustomerInterface/GetCNSDetails?PanNumber=AAACE1234F&BranchCode=")).Body);
+
+        (status, body) = await Get("CustomerInterface/GetCNSDetails?PanNumber=&BranchCode=");
         Assert.Equal(400, status);
         Assert.Equal("Enter Valid Pan  Number", Json(body).GetProperty("message").GetProperty("message").GetString());
     }
