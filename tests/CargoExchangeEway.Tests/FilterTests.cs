@@ -11,7 +11,7 @@ public class FilterTests
     [Fact]
     public async Task AnActionThatThrowsAnswers400AndMailsTheAdmin()
     {
-        var (status, body) = await Post("CxInterface/ConsolidateEway");
+        var (status, body) = await Post("CxInterface/ConsolidateEway", "<b>Bhiwandi</b>");
         Assert.Equal(400, status);
         var answer = Json(body);
         Assert.False(answer.GetProperty("status").GetBoolean());
@@ -20,6 +20,8 @@ public class FilterTests
 
         string mail = await Mail(TimeSpan.FromSeconds(5), "To: admin@alerts.example", "api/CxInterface/ConsolidateEway", message);
         Assert.NotNull(mail);
+        Assert.Contains("&lt;b&gt;Bhiwandi&lt;/b&gt;", mail);
+        Assert.DoesNotContain("<b>Bhiwandi", mail);
     }
 
     [Fact]

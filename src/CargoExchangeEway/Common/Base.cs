@@ -6,6 +6,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Net.Http;
 using System.Threading;
+using System.Web;
 
 namespace CargoExchangeEway.Common
 {
@@ -28,7 +29,7 @@ namespace CargoExchangeEway.Common
             message += "</tr><tr>";
             foreach (string cell in cells)
             {
-                message += "<td style='font-size: 12px;  border:1px solid Darkgray; font-family: Verdana;'> <font color='Black'> " + cell + " &nbsp; </font> </td>";
+                message += "<td style='font-size: 12px;  border:1px solid Darkgray; font-family: Verdana;'> <font color='Black'> " + HttpUtility.HtmlEncode(cell) + " &nbsp; </font> </td>";
             }
             message += "</tr> </table>";
 

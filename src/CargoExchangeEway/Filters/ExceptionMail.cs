@@ -47,10 +47,10 @@ namespace CargoExchangeEway.Filters
             message += "<td style='font-size: 12px; border:1px solid Darkgray; font-family: Verdana;'>Exception Name</td>";
             message += "</tr>";
             message += "<tr>";
-            message += "<td style='font-size: 12px;  border:1px solid Darkgray; font-family: Verdana;'> <font color='" + color + "'> " + body.Replace("\\", "").Replace(":\"{", ":{").Replace("}\",", "},") + " &nbsp; </font> </td>";
+            message += "<td style='font-size: 12px;  border:1px solid Darkgray; font-family: Verdana;'> <font color='" + color + "'> " + HttpUtility.HtmlEncode(body.Replace("\\", "").Replace(":\"{", ":{").Replace("}\",", "},")) + " &nbsp; </font> </td>";
             message += "<td style='font-size: 12px;  border:1px solid Darkgray; font-family: Verdana;'> <font color='" + color + "'> " + controllerName + " &nbsp; </font> </td>";
             message += "<td style='font-size: 12px;  border:1px solid Darkgray; font-family: Verdana;'> <font color='" + color + "'> " + actionName + "  &nbsp; </font> </td>";
-            message += "<td style='font-size: 12px;  border:1px solid Darkgray; font-family: Verdana;'> <font color='" + color + "'> " + actionExecutedContext.Exception.Message.ToString() + "  &nbsp; </font> </td>";
+            message += "<td style='font-size: 12px;  border:1px solid Darkgray; font-family: Verdana;'> <font color='" + color + "'> " + HttpUtility.HtmlEncode(actionExecutedContext.Exception.Message.ToString()) + "  &nbsp; </font> </td>";
             message += "</tr>";
             message += " </table>";
 
