@@ -81,6 +81,7 @@ public class operation
     {
         // This throws if Trans_Begin was not called first, because trans is still null.
         trans.Commit();
+        trans = null;
         con.Close();
     }
     /// <summary>
@@ -89,10 +90,11 @@ public class operation
     public void Trans_Rollback()
     {
         // This check allows rollback to be called safely from error paths even when no transaction
-        // began.
+        // began, or when it was already committed or rolled back.
         if (trans != null)
         {
             trans.Rollback();
+            trans = null;
         }
         con.Close();
     }
@@ -170,9 +172,9 @@ public class operation
             con.Open();
         }
         cmd = new NpgsqlCommand(str, con);
-        // ExecuteScalar gives null when the query returns no rows, so ToString throws in that
-        // case. A database NULL comes back as DBNull, which turns into an empty string.
-        string val = cmd.ExecuteScalar().ToString();
+        // ExecuteScalar gives null when the query returns no rows, and DBNull for a database NULL;
+        // both turn into an empty string.
+        string val = Convert.ToString(cmd.ExecuteScalar());
         return val;
     }
 
@@ -317,8 +319,7 @@ public class operation
         if (con.State != ConnectionState.Open) {
             con.Open();
         }
-        // The transaction is begun here and never committed or rolled back in this method. It
-        // stays open on the shared connection until the caller closes it.
+        // The transaction is begun here and committed once the cursors have been fetched.
         objTransaction = con.BeginTransaction();
         NpgsqlDataAdapter ad = new NpgsqlDataAdapter(SqlStr, con);
         ad.SelectCommand.Transaction = objTransaction;
@@ -339,7 +340,7 @@ public class operation
         {
             DataTable dt1 = new DataTable();
             // The first column of the first row holds the name of a cursor the procedure opened.
-            // The FETCH runs on the same connection while the transaction from line 296 is still
+            // The FETCH runs on the same connection while the transaction begun above is still
             // open, because the cursor only lives inside that transaction. If row 0 is empty,
             // nothing is fetched and an empty DataSet is returned.
             objCmd = new NpgsqlCommand("FETCH ALL IN \"" + RefCursorDataSet.Tables[0].Rows[0][0].ToString() + "\"", con);
@@ -355,6 +356,7 @@ public class operation
             adp.Fill(dt2);
             OrginalData.Tables.Add(dt2);
         }
+        objTransaction.Commit();
         return OrginalData;
     }
 
@@ -369,8 +371,8 @@ public class operation
         {
             con.Open();
         }
-        // The procedure's refcursor has to be fetched inside this same transaction, so it must
-        // stay open until line 357 has run.
+        // The procedure's refcursor has to be fetched inside this same transaction, so it is
+        // committed only after the FETCH below.
         objTransaction = con.BeginTransaction();
         NpgsqlDataAdapter ad = new NpgsqlDataAdapter(SqlStr, con);
         ad.SelectCommand.Transaction = objTransaction;
@@ -394,6 +396,7 @@ public class operation
             adp.Fill(dt1);
             OrginalData.Tables.Add(dt1); 
         }
+        objTransaction.Commit();
         return OrginalData;
     }
 
