@@ -30,6 +30,14 @@ public class DailyJobsTests
         Assert.NotNull(mail);
         Assert.Contains("<td >" + Cancelled + "</td>", mail);
         Assert.DoesNotContain("<td >" + Bill3 + "</td>", mail);
+
+        // A row that fails every time: the fallback tries once more, and only once.
+        PendingBill(Bill1, "MH04AB1234", "");
+        Exec("UPDATE corer.ct_extend_ewb_sys SET km = NULL WHERE ewb_no = $1", Bill1);
+        (status, body) = await Post("CxInterface/ExtendFallBack");
+        Assert.Equal("done", body);
+        await Task.Delay(3000);
+        Assert.Equal(2, Rows("SELECT * FROM corer.ct_cx_exception").Count);
     }
 
     static Func<Task<bool>> Extended(string ewbNo) => () => Task.FromResult(

@@ -1178,7 +1178,7 @@ namespace CargoExchangeEway.Controllers
         #region retry execution for extend
         [Route("ExtendFallBack")]
         [HttpPost]
-        public HttpResponseMessage Extendfallback()
+        public HttpResponseMessage Extendfallback(bool retry = false)
         {
             operation oper = new operation();
             DataSet connection = new DataSet();
@@ -1321,7 +1321,10 @@ namespace CargoExchangeEway.Controllers
                 int maxRetryAttempts = 1;
                 TimeSpan delayOnRetry = TimeSpan.FromSeconds(5);
                 HttpClient _HttpClient = new HttpClient();
-                Common.Base.RetryOnException(maxRetryAttempts, delayOnRetry, ConfigurationManager.AppSettings["CxInterfaceUrl"] + "ExtendFallBack");
+                if (!retry)
+                {
+                    Common.Base.RetryOnException(maxRetryAttempts, delayOnRetry, ConfigurationManager.AppSettings["CxInterfaceUrl"] + "ExtendFallBack?retry=true");
+                }
             }
 
             return new HttpResponseMessage()
