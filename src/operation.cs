@@ -111,6 +111,20 @@ public class operation
     }
 
     /// <summary>
+    /// Rows of a table read before inserted again into the table that sqlst selects from
+    /// </summary>
+    public void DTINSERT(string sqlst, DataTable dt)
+    {
+        NpgsqlDataAdapter ad = new NpgsqlDataAdapter(sqlst, con);
+        NpgsqlCommandBuilder cb = new NpgsqlCommandBuilder(ad);
+        foreach (DataRow dr in dt.Rows)
+        {
+            dr.SetAdded();
+        }
+        ad.Update(dt);
+    }
+
+    /// <summary>
     /// Procedure With Return Value
     /// </summary>
     public DataTable ProcGetDataTable(string SqlStr, NpgsqlParameter[] Param)

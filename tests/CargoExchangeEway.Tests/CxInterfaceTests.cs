@@ -43,6 +43,23 @@ public class CxInterfaceTests
         Assert.Equal(new[] { "Bed Linen", "Towels" }, items.Select(r => (string)r[0]));
         Assert.All(items, r => Assert.Equal(OtherTransporter, r[1]));
 
+        // The reload fails (the service's own URL leads nowhere): the moved rows go back.
+        string webConfig = Path.Combine(AppContext.BaseDirectory, "../../../../../src/CargoExchangeEway/Web.config");
+        string original = File.ReadAllText(webConfig);
+        try
+        {
+            File.WriteAllText(webConfig, original.Replace("api/CxInterface/\"", "api/CxInterface/Missing/\""));
+            await Task.Delay(5000);
+            (status, _) = await Get($"CxInterface/UpdateEwayTransporter?UserGstin={Transporter}&EwayBillNo={Bill2}");
+        }
+        finally
+        {
+            File.WriteAllText(webConfig, original);
+        }
+        Assert.Equal(400, status);
+        Assert.Equal(OtherTransporter, Rows("SELECT branch_gstin FROM corer.ct_ewb_edi WHERE ewb_no = $1", Bill2).Single()[0]);
+        Assert.Equal(2, Rows("SELECT * FROM corer.ct_ewb_edi_dtl WHERE ewb_no = $1", Bill2).Count);
+
         (_, body) = await Get($"CxInterface/UpdateEwayTransporter?UserGstin=&EwayBillNo={Bill2}");
         Assert.Equal("Transporter GSTN Number Is Required", Json(body).GetProperty("message").GetProperty("message").GetString());
     }

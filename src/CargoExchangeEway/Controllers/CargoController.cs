@@ -2,6 +2,7 @@ using CargoExchangeEway.com.evlatec.Mail;
 using CargoExchangeEway.Common;
 using CargoExchangeEway.Filters;
 using CargoExchangeEway.Models;
+using Npgsql;
 using System;
 using System.Configuration;
 using System.Data;
@@ -142,6 +143,9 @@ namespace CargoExchangeEway.Controllers
                 if (responseMessage.IsSuccessStatusCode)
                 {
                     op.Trans_Begin();
+                    NpgsqlParameter[] bill = { new NpgsqlParameter("ewbNo", EwayBillNo.Trim()) };
+                    DataTable moved = op.ProcGetDataTable("select * from ct_ewb_edi where EWB_NO=@ewbNo", bill);
+                    DataTable movedItems = op.ProcGetDataTable("select * from ct_ewb_edi_dtl where EWB_NO=@ewbNo", bill);
                     Query = "insert into ct_ewb_edi_his select * from ct_ewb_edi where EWB_NO='" + SqlSafe(EwayBillNo.Trim()) + "'";
                     op.sqinsert(Query);
                     Query = "insert into ct_ewb_edi_dtl_his select * from ct_ewb_edi_dtl where EWB_NO='" + SqlSafe(EwayBillNo.Trim()) + "'";
@@ -151,10 +155,17 @@ namespace CargoExchangeEway.Controllers
                     Query = "delete from  ct_ewb_edi_dtl where EWB_NO='" + SqlSafe(EwayBillNo.Trim()) + "'";
                     op.sqinsert(Query);
                     op.Trans_Commit();
-                    // reload the e-way bill through the on-demand endpoint so the record is saved again
+                    _ds.Tables.Add(moved);
+                    _ds.Tables.Add(movedItems);
+                    // reload the e-way bill through the on-demand endpoint so the record is saved again;
+                    // if that fails, the catch below puts the moved rows back
                     string baseUrl = ConfigurationManager.AppSettings["CxInterfaceUrl"] + "EwayBillOnDemand?Ewayno=" + EwayBillNo + "&GstinNo=" + UserGstin;
                     HttpClient _HttpClient = new HttpClient();
                     HttpResponseMessage _InfoResponseMessage = _HttpClient.GetAsync(baseUrl).Result;
+                    if (!_InfoResponseMessage.IsSuccessStatusCode)
+                    {
+                        throw new Exception(_InfoResponseMessage.Content.ReadAsStringAsync().Result);
+                    }
                     using (HttpContent content = responseMessage.Content)
                     {
                         Task<string> result = content.ReadAsStringAsync();
@@ -193,6 +204,13 @@ namespace CargoExchangeEway.Controllers
             catch (Exception ex)
             {
                 op.Trans_Rollback();
+                if (_ds.Tables.Count > 0)
+                {
+                    op.Trans_Begin();
+                    op.DTINSERT("select * from ct_ewb_edi", _ds.Tables[0]);
+                    op.DTINSERT("select * from ct_ewb_edi_dtl", _ds.Tables[1]);
+                    op.Trans_Commit();
+                }
                 throw new Exception(ex.Message);
             }
         }
