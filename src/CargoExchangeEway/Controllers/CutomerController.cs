@@ -173,8 +173,8 @@ namespace CargoExchangeEway.Controllers
 
                 string strFull_Status_Flag = CNS_TrackDetailParam.Request.Full_Status_Flag != null ? CNS_TrackDetailParam.Request.Full_Status_Flag.ToString().ToUpper().Trim() : "Y";
 
-                var val = Request.Headers.GetValues("App_AuthToken").First();
-                var val1 = Request.Headers.GetValues("App_IP_Address").First();
+                var val = Request.Headers.Contains("App_AuthToken") ? Request.Headers.GetValues("App_AuthToken").First() : null;
+                var val1 = Request.Headers.Contains("App_IP_Address") ? Request.Headers.GetValues("App_IP_Address").First() : null;
                 if (val == null)
                 {
                     objResultStatus.STATUS = "ERROR";
@@ -197,7 +197,7 @@ namespace CargoExchangeEway.Controllers
                     return objData;
                 }
 
-                var val11 = Request.Headers.GetValues("PAN_NO").First();
+                var val11 = Request.Headers.Contains("PAN_NO") ? Request.Headers.GetValues("PAN_NO").First() : null;
                 if (val11 == null)
                 {
                     objResultStatus.STATUS = "ERROR";
