@@ -29,7 +29,7 @@ public class FilterTests
     {
         var (_, body) = await Get($"CxInterface/ExtendEwayBillSingle?EwbNo={Bill1}&VehicleNo=MH04AB1234&FromPlace=Nagpur&FromState=abc" +
             "&RemainingDistance=450&FromPincode=440023&Mode=1&DocNo=&ExtnRsnCode=4&ExtnRemarks=Transhipment");
-        Assert.Equal("", body);
+        Assert.Contains("Input string was not in a correct format", body);
         string mail = await Mail(TimeSpan.FromSeconds(5), "Subject: Error Found In Extend Validity", "Input string was not in a correct format");
         Assert.NotNull(mail);
     }

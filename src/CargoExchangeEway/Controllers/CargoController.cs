@@ -23,6 +23,8 @@ namespace CargoExchangeEway.Controllers
     [RoutePrefix("api/CxInterface")]
     public class CargoController : ApiController
     {
+        private static readonly HttpClient _HttpClient = new HttpClient();
+
         private static string SqlSafe(string value)
         {
             return value == null ? value : value.Replace("'", "''");
@@ -160,7 +162,6 @@ namespace CargoExchangeEway.Controllers
                     // reload the e-way bill through the on-demand endpoint so the record is saved again;
                     // if that fails, the catch below puts the moved rows back
                     string baseUrl = ConfigurationManager.AppSettings["CxInterfaceUrl"] + "EwayBillOnDemand?Ewayno=" + EwayBillNo + "&GstinNo=" + UserGstin;
-                    HttpClient _HttpClient = new HttpClient();
                     HttpResponseMessage _InfoResponseMessage = _HttpClient.GetAsync(baseUrl).Result;
                     if (!_InfoResponseMessage.IsSuccessStatusCode)
                     {
@@ -321,6 +322,7 @@ namespace CargoExchangeEway.Controllers
             {
                 op.Trans_Rollback();
                 Common.Base.ErrorMail("Error Found In Extend Validity  Of Eway No ", "api/CxInterface", "ExtendEwayBill", "", ex.Message, "");
+                temp = ex.Message;
                 
             }
             return new HttpResponseMessage()
@@ -448,6 +450,7 @@ namespace CargoExchangeEway.Controllers
             {
                 op.Trans_Rollback();
                 Common.Base.ErrorMail("Error Found In Extend Validity  Of Eway No ", "api/CxInterface", "ExtendEwayBill", "", ex.Message, "");             
+                temp = ex.Message;
             }
             return new HttpResponseMessage()
             {
@@ -520,7 +523,6 @@ namespace CargoExchangeEway.Controllers
                 {
                     string baseUrl = ConfigurationManager.AppSettings["CxInterfaceUrl"] + "EwayBillOnDemandATLOG?Ewayno=" + Ewayno + "&GstinNo=" + GstinNo;
                     
-                    HttpClient _HttpClient = new HttpClient();
                     HttpResponseMessage responseMessage = _HttpClient.GetAsync(baseUrl).Result;
                     if (responseMessage.IsSuccessStatusCode)
                     {
@@ -864,7 +866,7 @@ namespace CargoExchangeEway.Controllers
                     }
                     else
                     {
-                        if (c.data.VehiclListDetails != null)
+                        if (c.data.VehiclListDetails != null && c.data.VehiclListDetails.Count > 0)
                         {
                             qr = @"INSERT INTO CORER.CT_EWB_EDI_DTL (EWB_NO, EWB_DATE, CNOR_GSTIN, FROM_STATE, FROM_PINCODE, 
                               CNEE_GSTIN, TO_PLACE, TO_STATE, TO_PINCODE, INV_NO, INV_DATE, INV_VALUE,
@@ -892,6 +894,7 @@ namespace CargoExchangeEway.Controllers
                 oper.closecon();
                 Common.Base.ErrorMail("Error Found In Save data from Web Hook  Of Eway No Obmevan ",
                  "api/CxInterface", "GetEwayDetails", c.data.ewbNo, ex.Message, Type);
+                throw;
             }
         }
         #endregion
