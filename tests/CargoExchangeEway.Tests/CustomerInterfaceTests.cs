@@ -5,7 +5,7 @@ using static CargoExchangeEway.Tests.Service;
 
 namespace CargoExchangeEway.Tests;
 
-/// <summary>Jobs 12 and 13: api/CustomerInterface.</summary>
+/// <summary>api/CustomerInterface: GetCNSDetails and Get_ConsignmentTracking.</summary>
 public class CustomerInterfaceTests
 {
     static void Shipment(string cnsNo, int bookedDaysAgo, string lorry, int? arrivedDaysAgo = null)

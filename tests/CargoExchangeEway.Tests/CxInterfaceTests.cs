@@ -3,7 +3,7 @@ using static CargoExchangeEway.Tests.Service;
 
 namespace CargoExchangeEway.Tests;
 
-/// <summary>Jobs 1 to 6 and 8 to 11: api/CxInterface against the e-way bill API stand-in.</summary>
+/// <summary>api/CxInterface against the e-way bill API stand-in, ExtendFallBack aside.</summary>
 public class CxInterfaceTests
 {
     public CxInterfaceTests() => Reset();

@@ -3,7 +3,7 @@ using static CargoExchangeEway.Tests.Service;
 
 namespace CargoExchangeEway.Tests;
 
-/// <summary>Job 7 and the jobs that the program starts every day (14, 15, 16).</summary>
+/// <summary>ExtendFallBack and the jobs that the program starts every day: the two auto extensions and the 4 AM mail.</summary>
 public class DailyJobsTests
 {
     public DailyJobsTests() => Reset();

@@ -3,7 +3,7 @@ using static CargoExchangeEway.Tests.Service;
 
 namespace CargoExchangeEway.Tests;
 
-/// <summary>Jobs 17, 18 and 19: the exception mail, the extensions' error mail and CORS.</summary>
+/// <summary>The exception mail, the extensions' error mail and CORS.</summary>
 public class FilterTests
 {
     public FilterTests() => Reset();
