@@ -69,12 +69,8 @@ namespace CargoExchangeEway.Controllers
                             try
                             {
 
-                                JavaScriptSerializer jc = new JavaScriptSerializer();
-
                                 Task<string> result = content.ReadAsStringAsync();
-                                ResponseError valid = new ResponseError();
-
-                                valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
+                                ResponseError valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
                                 UserMessage h = new UserMessage();
                                 h.message = valid.error.message.Trim();
                                
@@ -86,7 +82,7 @@ namespace CargoExchangeEway.Controllers
                             finally
                             {
                                 if (content != null)
-                                    ((IDisposable)content).Dispose();
+                                    content.Dispose();
                             }
                         }
                     }
@@ -103,11 +99,8 @@ namespace CargoExchangeEway.Controllers
         {
             #region variable Declaration
             operation op = new operation();
-            string message = string.Empty;
-            string Token = string.Empty;
             string Query = string.Empty;
             DataSet _ds = new DataSet();
-            string resp = string.Empty;
             #endregion
             try
             {
@@ -137,10 +130,10 @@ namespace CargoExchangeEway.Controllers
             }
             try
             {
-                UserDetails UD = new UserDetails();
-                UD.transporterId = UserGstin;
-                UD.transporterName = string.Empty;
-                HttpResponseMessage responseMessage = Common.ApiCall.PutRequestCargoEx("/v2/eway-bill/" + EwayBillNo + "/update-transporter", UD, Common.ApiCall.GetToken());
+                UserDetails transporter = new UserDetails();
+                transporter.transporterId = UserGstin;
+                transporter.transporterName = string.Empty;
+                HttpResponseMessage responseMessage = Common.ApiCall.PutRequestCargoEx("/v2/eway-bill/" + EwayBillNo + "/update-transporter", transporter, Common.ApiCall.GetToken());
 
                 if (responseMessage.IsSuccessStatusCode)
                 {
@@ -179,25 +172,20 @@ namespace CargoExchangeEway.Controllers
                 else
 
                 {
-                    UserError uerror = new UserError();
                     using (HttpContent content = responseMessage.Content)
                     {
                         try
                         {
 
-                            JavaScriptSerializer jc = new JavaScriptSerializer();
-
                             Task<string> result = content.ReadAsStringAsync();
-                            ResponseError valid = new ResponseError();
-
-                            valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
+                            ResponseError valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
 
                             return Request.CreateResponse(HttpStatusCode.OK, valid);
                         }
                         finally
                         {
                             if (content != null)
-                                ((IDisposable)content).Dispose();
+                                content.Dispose();
                         }
                     }
                 }
@@ -220,13 +208,11 @@ namespace CargoExchangeEway.Controllers
         public HttpResponseMessage ExtendEwayBillSingle(string EwbNo, string VehicleNo, string FromPlace, string FromState, string RemainingDistance, string FromPincode, string Mode, string DocNo, string ExtnRsnCode, string ExtnRemarks)
         {
             string Token = ""; string Msg = string.Empty;
-            UserError userError = new UserError();
-            UserMessage usermessage = new UserMessage();
             operation op = new operation();
-            string Query = string.Empty, payLoad = string.Empty, EwbLogNoBInd = string.Empty;
+            string Query = string.Empty, payLoad = string.Empty;
             string resp = string.Empty;
-            string temp = "";
-            string tempResult = string.Empty;
+            string reply = "";
+            string billNo = string.Empty;
             try
             {
                 Token = Common.ApiCall.GetToken();
@@ -250,7 +236,7 @@ namespace CargoExchangeEway.Controllers
 
                     payLoad = new JavaScriptSerializer().Serialize(ex);
                     payLoad = payLoad.Replace(@"\", "").Replace(":\"{", ":{").Replace("}\",", "},");
-                    tempResult = EwbNo.ToString().Trim();
+                    billNo = EwbNo.ToString().Trim();
                     HttpResponseMessage responseMessage = Common.ApiCall.PutRequestCargoEx("/v2/eway-bill/" + EwbNo.ToString().Trim() + "/extend-validity", ex, Token);
 
                     if (responseMessage.IsSuccessStatusCode)
@@ -278,10 +264,10 @@ namespace CargoExchangeEway.Controllers
 
                             Query = @"UPDATE CORER.CT_EWB_EDI SET UPD_BRANCH='SYS', UPD_USER='CX',UPD_DATE=sysdate, 
                                     EWB_VALID_DATE=to_date('" + dt.ToString() + "','" + format + @"') 
-                                    WHERE EWB_NO='" + SqlSafe(EwbNo.ToString().Trim().Trim()) + @"' 
+                                    WHERE EWB_NO='" + SqlSafe(EwbNo.ToString().Trim()) + @"' 
                                     AND EWB_GENERATED_BY IS NOT NULL AND EWB_VALID_DATE IS NOT NULL";
                             op.sqinsert(Query);
-                            Msg = " Eway Bill No " + tempResult + " Extend " + valid.data.validUpto.ToString();
+                            Msg = " Eway Bill No " + billNo + " Extend " + valid.data.validUpto.ToString();
                         }
                     }
                     else
@@ -291,12 +277,9 @@ namespace CargoExchangeEway.Controllers
                             try
                             {
 
-                                JavaScriptSerializer jc = new JavaScriptSerializer();
-
                                 Task<string> result = content.ReadAsStringAsync();
-                                ResponseError valid = new ResponseError();
                                 resp = result.Result;
-                                valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
+                                ResponseError valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
                                 //used for save exception message for extend
 
                                 Msg = valid.error.message.Trim();
@@ -304,7 +287,7 @@ namespace CargoExchangeEway.Controllers
                             finally
                             {
                                 if (content != null)
-                                    ((IDisposable)content).Dispose();
+                                    content.Dispose();
                             }
                         }
                     }
@@ -314,7 +297,7 @@ namespace CargoExchangeEway.Controllers
                     Common.Base.ErrorMail("Error Found In Extend Validity", "api/CxInterface", "ExtendEwayBill", "", "Token Not Generated", "");
                 }
                 op.Trans_Commit();
-                temp = Msg;
+                reply = Msg;
                 Msg = string.Empty;
                
             }
@@ -322,12 +305,12 @@ namespace CargoExchangeEway.Controllers
             {
                 op.Trans_Rollback();
                 Common.Base.ErrorMail("Error Found In Extend Validity  Of Eway No ", "api/CxInterface", "ExtendEwayBill", "", ex.Message, "");
-                temp = ex.Message;
+                reply = ex.Message;
                 
             }
             return new HttpResponseMessage()
             {
-                Content = new StringContent(temp, Encoding.UTF8, "text/plain")
+                Content = new StringContent(reply, Encoding.UTF8, "text/plain")
             };
         }
 
@@ -336,13 +319,11 @@ namespace CargoExchangeEway.Controllers
         public HttpResponseMessage ExtendEwayBillStock(string EwbNo, string FromPlace, string FromState, string RemainingDistance, string FromPincode, string Address)
         {
             string Token = ""; string Msg = string.Empty;
-            UserError userError = new UserError();
-            UserMessage usermessage = new UserMessage();
             operation op = new operation();
-            string Query = string.Empty, payLoad = string.Empty, EwbLogNoBInd = string.Empty;
+            string Query = string.Empty, payLoad = string.Empty;
             string resp = string.Empty;
-            string temp = "";
-            string tempResult = string.Empty;
+            string reply = "";
+            string billNo = string.Empty;
             try
             {
                 Token = Common.ApiCall.GetToken();
@@ -363,7 +344,7 @@ namespace CargoExchangeEway.Controllers
 
                     payLoad = new JavaScriptSerializer().Serialize(ex);
                     payLoad = payLoad.Replace(@"\", "").Replace(":\"{", ":{").Replace("}\",", "},");
-                    tempResult = EwbNo.ToString().Trim();
+                    billNo = EwbNo.ToString().Trim();
                     HttpResponseMessage responseMessage = Common.ApiCall.PutRequestCargoEx("/v2/eway-bill/" + EwbNo.ToString().Trim() + "/extend-validity", ex, Token);
 
                     if (responseMessage.IsSuccessStatusCode)
@@ -392,20 +373,20 @@ namespace CargoExchangeEway.Controllers
                                     EWB_GENERATED_BY, INV_NO, INV_DATE, REJ_STATUS, AUD_DATE, UPD_USER, UPD_DATE,UPD_BRANCH,EWB_EXTEND_LOC)  
                                     SELECT DIV_CODE, BRANCH_GSTIN, EWB_NO, EWB_DATE, EWB_VALID_DATE, EWB_GENERATED_BY, INV_NO, INV_DATE, 
                                     REJ_STATUS, AUD_DATE, UPD_USER, UPD_DATE,UPD_BRANCH,EWB_EXTEND_LOC FROM CT_EWB_EDI 
-                                    WHERE EWB_NO='" + SqlSafe(EwbNo.ToString().Trim().Trim()) + @"' AND EWB_GENERATED_BY 
+                                    WHERE EWB_NO='" + SqlSafe(EwbNo.ToString().Trim()) + @"' AND EWB_GENERATED_BY 
                                     IS NOT NULL AND EWB_VALID_DATE IS NOT NULL";
                             op.sqinsert(Query);
 
                             Query = @"UPDATE CT_EWB_EDI SET UPD_BRANCH='SYS', UPD_USER='CX',UPD_DATE=sysdate, 
                                     EWB_VALID_DATE=to_date('" + dt.ToString() + "','" + format + @"') 
-                                    WHERE EWB_NO='" + SqlSafe(EwbNo.ToString().Trim().Trim()) + @"' 
+                                    WHERE EWB_NO='" + SqlSafe(EwbNo.ToString().Trim()) + @"' 
                                     AND EWB_GENERATED_BY IS NOT NULL AND EWB_VALID_DATE IS NOT NULL";
                             op.sqinsert(Query);
 
                             Query = @"UPDATE CT_EXTEND_EWB_SYS SET UPD_DATE=sysdate 
-                                    WHERE EWB_NO='" + SqlSafe(EwbNo.ToString().Trim().Trim()) + @"' and  UPD_DATE IS NULL";
+                                    WHERE EWB_NO='" + SqlSafe(EwbNo.ToString().Trim()) + @"' and  UPD_DATE IS NULL";
                             op.sqinsert(Query);
-                            Msg= " Eway Bill No "+ tempResult + " Extend " + valid.data.validUpto.ToString();
+                            Msg= " Eway Bill No "+ billNo + " Extend " + valid.data.validUpto.ToString();
                         }
                     }
                     else
@@ -415,12 +396,9 @@ namespace CargoExchangeEway.Controllers
                             try
                             {
 
-                                JavaScriptSerializer jc = new JavaScriptSerializer();
-
                                 Task<string> result = content.ReadAsStringAsync();
-                                ResponseError valid = new ResponseError();
                                 resp = result.Result;
-                                valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
+                                ResponseError valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
                                 //used for save exception message for extend
 
                                 Msg = valid.error.message.Trim();
@@ -430,7 +408,7 @@ namespace CargoExchangeEway.Controllers
                             finally
                             {
                                 if (content != null)
-                                    ((IDisposable)content).Dispose();
+                                    content.Dispose();
                             }
                         }
                     }
@@ -442,7 +420,7 @@ namespace CargoExchangeEway.Controllers
                 
                
                 op.Trans_Commit();
-                temp = Msg;
+                reply = Msg;
                 Msg = string.Empty;
 
             }
@@ -450,11 +428,11 @@ namespace CargoExchangeEway.Controllers
             {
                 op.Trans_Rollback();
                 Common.Base.ErrorMail("Error Found In Extend Validity  Of Eway No ", "api/CxInterface", "ExtendEwayBill", "", ex.Message, "");             
-                temp = ex.Message;
+                reply = ex.Message;
             }
             return new HttpResponseMessage()
             {
-                Content = new StringContent(temp, Encoding.UTF8, "text/plain")
+                Content = new StringContent(reply, Encoding.UTF8, "text/plain")
             };           
         }
         [HttpGet]
@@ -485,7 +463,7 @@ namespace CargoExchangeEway.Controllers
                     return uerror;
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 CreateEwayBill uerror = new CreateEwayBill();
                 uerror.data.rejectStatus = "ERROR";
@@ -536,7 +514,6 @@ namespace CargoExchangeEway.Controllers
                             SaveDataEway(valid, "CXC");
 
                             UserError uerror = new UserError();
-                            ResponseError valid5 = new ResponseError();
                             UserMessage h = new UserMessage();
                             h.message = "Success";
                             h.code = 200;
@@ -554,12 +531,8 @@ namespace CargoExchangeEway.Controllers
                             try
                             {
 
-                                JavaScriptSerializer jc = new JavaScriptSerializer();
-
                                 Task<string> result = content.ReadAsStringAsync();
-                                ResponseError valid = new ResponseError();
-
-                                valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
+                                ResponseError valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
                                 UserMessage h = new UserMessage();
                                 h.message = valid.error.message.Trim();
                                
@@ -572,7 +545,7 @@ namespace CargoExchangeEway.Controllers
                             finally
                             {
                                 if (content != null)
-                                    ((IDisposable)content).Dispose();
+                                    content.Dispose();
                             }
                         }
 
@@ -581,7 +554,6 @@ namespace CargoExchangeEway.Controllers
                 catch (Exception ex)
                 {
                     UserError uerror = new UserError();
-                    ResponseError valid5 = new ResponseError();
                     UserMessage h = new UserMessage();
                     h.message = ex.Message;
                     h.code = 404;
@@ -605,8 +577,6 @@ namespace CargoExchangeEway.Controllers
                 string Rej_Status = c.data.rejectStatus == null ? string.Empty : c.data.rejectStatus;
                 string status = c.data.status == null ? string.Empty : c.data.status;
                 string branchGstin = c.data.userGstin == null ? string.Empty : SqlSafe(c.data.userGstin);
-                string supplyType = c.data.supplyType == null ? string.Empty : c.data.supplyType.ToString();
-                string subType = c.data.subSupplyType == null ? string.Empty : c.data.subSupplyType.ToString();
                 string docNo = c.data.docNo == null ? string.Empty : SqlSafe(c.data.docNo.ToString());
                 string fromGSTIN = c.data.fromGstin == null ? string.Empty : SqlSafe(c.data.fromGstin.ToString());
                 string fromPlace = c.data.fromPlace == null ? string.Empty :
@@ -614,7 +584,7 @@ namespace CargoExchangeEway.Controllers
                 var fromPinCode = c.data.fromPincode == null ? string.Empty : Convert.ToString(c.data.fromPincode);
                 var fromstateCode = c.data.fromStateCode == null ? string.Empty : Convert.ToString(c.data.fromStateCode);
                 string toGstin = c.data.toGstin == null ? string.Empty : SqlSafe(c.data.toGstin.ToUpper());
-                string consigneename = c.data.toPlace == null ? string.Empty :
+                string toPlace = c.data.toPlace == null ? string.Empty :
                     System.Text.RegularExpressions.Regex.Replace(c.data.toPlace.ToString(), "[^0-9a-zA-Z()-, ]+", "");
                 var toPinCode = c.data.toPincode == null ? string.Empty : Convert.ToString(c.data.toPincode);
                 var toStateCode = c.data.toStateCode == null ? string.Empty : Convert.ToString(c.data.toStateCode);
@@ -624,7 +594,6 @@ namespace CargoExchangeEway.Controllers
                 var sgst = c.data.sgstValue == null ? string.Empty : Convert.ToString(c.data.sgstValue);
                 var igst = c.data.igstValue == null ? string.Empty : Convert.ToString(c.data.igstValue);
                 string transGSTIN = c.data.transporterId == null ? string.Empty : SqlSafe(c.data.transporterId.ToUpper());
-                string transName = c.data.transporterName == null ? string.Empty : System.Text.RegularExpressions.Regex.Replace(c.data.transporterName.ToString(), "[^0-9a-zA-Z()-, ]+", "");
                 var actualDist = c.data.actualDist == null ? string.Empty : Convert.ToString(c.data.actualDist);
                 var vdate = c.data.validUpto == null ? string.Empty : c.data.validUpto.ToString();
                 string doc_con_no = SqlSafe(Rej_Status + "-" + status);
@@ -648,12 +617,12 @@ namespace CargoExchangeEway.Controllers
 
                 qr = @"SELECT DIVISION_CODE FROM CORER.CM_GSTIN WHERE  GSTIN='" + transGSTIN + "'";
 
-                DataSet dvcdsn  = oper.DTSET(qr);
+                DataSet division = oper.DTSET(qr);
 
-                if (dvcdsn.Tables[0].Rows.Count > 0)
+                if (division.Tables[0].Rows.Count > 0)
                 {
 
-                    DiviCode = dvcdsn.Tables[0].Rows[0]["DIVISION_CODE"].ToString();
+                    DiviCode = division.Tables[0].Rows[0]["DIVISION_CODE"].ToString();
                 }
                 else
                     DiviCode = "1";
@@ -662,8 +631,7 @@ namespace CargoExchangeEway.Controllers
                 + "/" + c.data.ewayBillDate.ToString().Split('/')[2];
 
                 string format1 = "dd/mm/yyyy hh24:MI:ss";
-                DateTime dt;
-                dt = Convert.ToDateTime(date1);
+                DateTime dt = Convert.ToDateTime(date1);
 
                 if (dt.ToString().Split(' ')[2] == "PM")
                 {
@@ -673,21 +641,21 @@ namespace CargoExchangeEway.Controllers
                 {
                     format = "MM/dd/yyyy hh:MI:ssAM";
                 }
-                string rej_Stat = "";
+                string savedBranchGstin = "";
 
                 qr = @"SELECT * FROM CORER.CT_EWB_EDI WHERE EWB_NO='" + SqlSafe(c.data.ewbNo) + @"' AND COALESCE(REJ_STATUS,'N') NOT IN('T-TRF','TRF')";
-                DataSet check_redord_Stat = oper.DTSET(qr);
+                DataSet savedBill = oper.DTSET(qr);
 
-                if (check_redord_Stat.Tables[0].Rows.Count > 0)
+                if (savedBill.Tables[0].Rows.Count > 0)
                 {
-                    rej_Stat = check_redord_Stat.Tables[0].Rows[0]["BRANCH_GSTIN"].ToString();
+                    savedBranchGstin = savedBill.Tables[0].Rows[0]["BRANCH_GSTIN"].ToString();
 
-                    check_redord_Stat.Clear();
+                    savedBill.Clear();
 
 
-                    if (vdate == "" || vdate == string.Empty)
+                    if (vdate == string.Empty)
                     {
-                        if (transGSTIN == rej_Stat)
+                        if (transGSTIN == savedBranchGstin)
                         {
                             //extend only rec_stat update
                             qr = @"UPDATE CORER.CT_EWB_EDI SET REJ_STATUS='" + doc_con_no + "'  WHERE EWB_NO='" + SqlSafe(c.data.ewbNo) + @"' AND COALESCE(REJ_STATUS,'N') NOT IN('T-TRF','TRF')";
@@ -714,8 +682,7 @@ namespace CargoExchangeEway.Controllers
                         string date2 = c.data.validUpto.ToString().Split('/')[1] + "/" + c.data.validUpto.ToString().Split('/')[0]
                        + "/" + c.data.validUpto.ToString().Split('/')[2];
 
-                        DateTime dt1;
-                        dt1 = Convert.ToDateTime(date2);
+                        DateTime dt1 = Convert.ToDateTime(date2);
 
                         if (dt1.ToString().Split(' ')[2] == "PM")
                         {
@@ -725,7 +692,7 @@ namespace CargoExchangeEway.Controllers
                         {
                             formatvdate = "MM/dd/yyyy hh:MI:ssAM";
                         }
-                        if (transGSTIN == rej_Stat)
+                        if (transGSTIN == savedBranchGstin)
                         {
                             //extend only rec_stat update
                             qr = @"UPDATE CORER.CT_EWB_EDI SET REJ_STATUS='" + doc_con_no + "',EWB_VALID_DATE=cast(to_char(to_date('" + dt1.ToString() + @"','" + formatvdate + @"'),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP)  WHERE EWB_NO='" + SqlSafe(c.data.ewbNo) + @"' AND COALESCE(REJ_STATUS,'N') NOT IN('T-TRF','TRF')";
@@ -750,9 +717,9 @@ namespace CargoExchangeEway.Controllers
                 }
                 else
                 {
-                    check_redord_Stat.Clear();
+                    savedBill.Clear();
 
-                    if (vdate == "" || vdate == string.Empty)
+                    if (vdate == string.Empty)
                     {
 
                         if (transGSTIN != string.Empty)
@@ -772,8 +739,7 @@ namespace CargoExchangeEway.Controllers
                         string date2 = c.data.validUpto.ToString().Split('/')[1] + "/" + c.data.validUpto.ToString().Split('/')[0]
                        + "/" + c.data.validUpto.ToString().Split('/')[2];
 
-                        DateTime dt1;
-                        dt1 = Convert.ToDateTime(date2);
+                        DateTime dt1 = Convert.ToDateTime(date2);
 
                         if (dt1.ToString().Split(' ')[2] == "PM")
                         {
@@ -825,7 +791,7 @@ namespace CargoExchangeEway.Controllers
                             var cgstrate = i.cgstRate == null ? string.Empty : i.cgstRate.ToString();
                             var cessrate = i.cessRate == null ? string.Empty : i.cessRate.ToString();
                             var prodname = i.productDesc == null ? string.Empty : System.Text.RegularExpressions.Regex.Replace(i.productDesc.ToString(), "[^0-9a-zA-Z()-, ]+", "");
-                            var hsv = i.hsnCode == null ? string.Empty : i.hsnCode.ToString();
+                            var hsnCode = i.hsnCode == null ? string.Empty : i.hsnCode.ToString();
                             var quantity = i.quantity == null ? string.Empty : i.quantity.ToString();
                             if (c.data.VehiclListDetails.Count > 0)
                             {
@@ -841,10 +807,10 @@ namespace CargoExchangeEway.Controllers
                               VALUES('" + SqlSafe(c.data.ewbNo) + @"',cast(to_char(to_date('" + dt.ToString() + @"','" + format + @"'),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP),
                               '" + fromGSTIN + @"','" + vehfromPlace
                               + @"','" + fromstateCode + @"','" + fromPinCode + @"',
-                              '" + toGstin + @"','" + consigneename + @"',
+                              '" + toGstin + @"','" + toPlace + @"',
                               '" + toStateCode + @"','" + toPinCode + @"','" + docNo + @"', 
                               cast(to_char(to_date('" + c.data.docDate.ToString().Replace("AM", "").Replace("PM", "").Trim() + @"','" + format1 + @"'),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP),
-                              '" + totval + @"','" + transGSTIN + @"','" + actualDist + "',cast(to_char(now(),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP),\r\n                              '" + hsv + "','" + quantity + @"','" + vehiclno
+                              '" + totval + @"','" + transGSTIN + @"','" + actualDist + "',cast(to_char(now(),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP),\r\n                              '" + hsnCode + "','" + quantity + @"','" + vehiclno
                               + "',\r\n                              cast(to_char(to_date('" + c.data.VehiclListDetails[0].enteredDate.ToString().Replace("AM", "").Replace("PM", "").Trim() + @"','" + format1 + "'),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP),\r\n                              '" + vehicle_upd_Mode + @"','" + taxvalue + "',\r\n                              '" + igstrate + @"','" + sgstrate + @"','" + cgstrate + @"','" + cessrate + @"','" + prodname + "',\r\n                               '" + fromaddress + @"','" + fromTrdName + @"','" + toaddress + @"','" + toTrdName + @"' )";
                                 oper.sqinsert(qr);
                             }
@@ -855,9 +821,9 @@ namespace CargoExchangeEway.Controllers
                                 ITEM_HSN_CODE,ITEM_QTY,TAX_VALUE,IGST,SGST,CGST,CESS,PRODUCT_NAME,FROM_ADDRESS,FROM_CUST_NAME,TO_ADDRESS,TO_CUST_NAME) 
                                VALUES('" + SqlSafe(c.data.ewbNo) + @"',cast(to_char(to_date('" + dt.ToString() + @"','" + format + @"'),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP),'" + fromGSTIN + @"',
                                 '" + fromPlace + "','" + fromstateCode + "','" + fromPinCode + "','" + toGstin + @"',
-                                '" + consigneename + "','" + toStateCode + "','" + toPinCode + "','" + docNo + @"',
+                                '" + toPlace + "','" + toStateCode + "','" + toPinCode + "','" + docNo + @"',
                                 cast(to_char(to_date('" + c.data.docDate.ToString().Replace("AM", "").Replace("PM", "").Trim() + @"','" + format1 + @"'),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP),
-                                '" + totval + @"','" + transGSTIN + @"','" + actualDist + "',cast(to_char(now(),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP),\r\n                                '" + hsv + @"','" + quantity + @"','" + taxvalue + @"','" + igstrate + @"','" + sgstrate + @"',
+                                '" + totval + @"','" + transGSTIN + @"','" + actualDist + "',cast(to_char(now(),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP),\r\n                                '" + hsnCode + @"','" + quantity + @"','" + taxvalue + @"','" + igstrate + @"','" + sgstrate + @"',
                                 '" + cgstrate + @"','" + cessrate + @"','" + prodname + @"',
                                '" + fromaddress + @"','" + fromTrdName + @"','" + toaddress + @"','" + toTrdName + @"' )";
                                 oper.sqinsert(qr);
@@ -875,7 +841,7 @@ namespace CargoExchangeEway.Controllers
                               VALUES('" + SqlSafe(c.data.ewbNo) + @"',cast(to_char(to_date('" + dt.ToString() + @"','" + format + @"'),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP),
                               '" + fromGSTIN + @"','" + fromstateCode
                               + @"','" + fromPinCode + @"',
-                              '" + toGstin + @"','" + consigneename + @"',
+                              '" + toGstin + @"','" + toPlace + @"',
                               '" + toStateCode + @"','" + toPinCode + @"','" + docNo + @"', 
                               cast(to_char(to_date('" + c.data.docDate.ToString().Replace("AM", "").Replace("PM", "").Trim() + @"','" + format1 + @"'),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP),
                               '" + totval + @"','" + transGSTIN + @"','" + actualDist + "',cast(to_char(now(),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP),\r\n                              cast(to_char(to_date('" + c.data.VehiclListDetails[0].enteredDate.ToString().Replace("AM", "").Replace("PM", "").Trim() + @"','" + format1 + @"'),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP),'" + fromaddress
@@ -902,9 +868,9 @@ namespace CargoExchangeEway.Controllers
         [NonAction]
         public void ExtendEwayBillValidity(operation oper)
         {
-            DataSet connection = new DataSet();
+            DataSet pendingBills = new DataSet();
             string Token = "";
-            Int32 connCount = 0;
+            Int32 gstinCount = 0;
             string payLoad = string.Empty;
             string resp = string.Empty;
             string Query = string.Empty;
@@ -912,36 +878,35 @@ namespace CargoExchangeEway.Controllers
             try
             {
 
-                DataSet _DsGstin = new DataSet();
-                _DsGstin = Common.Base.GetValidityGSTIN("1", "1",oper);
+                DataSet _DsGstin = Common.Base.GetValidityGSTIN("1", "1",oper);
 
-                foreach (DataRow drstn in _DsGstin.Tables[0].Rows)
+                foreach (DataRow gstinRow in _DsGstin.Tables[0].Rows)
                 {
-                    if (connCount == 0)
+                    if (gstinCount == 0)
                     {
                         Token = Common.ApiCall.GetToken();
                     }
-                    connCount++;
-                    connection = Common.Base.GetEwayBill_PARTB_Data(drstn["GSTIN_DESCP"].ToString().Split('>')[0].Trim(),oper);
+                    gstinCount++;
+                    pendingBills = Common.Base.GetEwayBill_PARTB_Data(gstinRow["GSTIN_DESCP"].ToString().Split('>')[0].Trim(),oper);
 
-                    for (int i = 0; i < connection.Tables[0].Rows.Count; i++)
+                    for (int i = 0; i < pendingBills.Tables[0].Rows.Count; i++)
                     {
                         oper.Trans_Begin();
                         if (Token != string.Empty)
                         {
                             Models.ExtendEwayBill ex = new Models.ExtendEwayBill();
-                            ex.vehicleNo = connection.Tables[0].Rows[i]["LORRY_REGIS_NO"].ToString();
-                            ex.fromPlace = connection.Tables[0].Rows[i]["FROM_LOCATION"].ToString();
-                            ex.fromState = Convert.ToInt32(connection.Tables[0].Rows[i]["FROM_STATE_CODE"].ToString());
-                            ex.remainingDistance = Convert.ToInt32(connection.Tables[0].Rows[i]["KM"].ToString());
-                            ex.fromPincode = connection.Tables[0].Rows[i]["FROM_PINCODE"].ToString();
+                            ex.vehicleNo = pendingBills.Tables[0].Rows[i]["LORRY_REGIS_NO"].ToString();
+                            ex.fromPlace = pendingBills.Tables[0].Rows[i]["FROM_LOCATION"].ToString();
+                            ex.fromState = Convert.ToInt32(pendingBills.Tables[0].Rows[i]["FROM_STATE_CODE"].ToString());
+                            ex.remainingDistance = Convert.ToInt32(pendingBills.Tables[0].Rows[i]["KM"].ToString());
+                            ex.fromPincode = pendingBills.Tables[0].Rows[i]["FROM_PINCODE"].ToString();
 
 
                             payLoad = new JavaScriptSerializer().Serialize(ex);
                             payLoad = payLoad.Replace(@"\", "").Replace(":\"{", ":{").Replace("}\",", "},");
-                            EwbNoBInd = connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim();
+                            EwbNoBInd = pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim();
 
-                            HttpResponseMessage responseMessage = Common.ApiCall.PutRequestCargoEx("/v2/eway-bill/" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + "/extend-validity", ex, Token);
+                            HttpResponseMessage responseMessage = Common.ApiCall.PutRequestCargoEx("/v2/eway-bill/" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + "/extend-validity", ex, Token);
 
                             if (responseMessage.IsSuccessStatusCode)
                             {
@@ -969,18 +934,18 @@ namespace CargoExchangeEway.Controllers
                                     EWB_GENERATED_BY, INV_NO, INV_DATE, REJ_STATUS, AUD_DATE, UPD_USER, UPD_DATE,UPD_BRANCH,EWB_EXTEND_LOC)  
                                     SELECT DIV_CODE, BRANCH_GSTIN, EWB_NO, EWB_DATE, EWB_VALID_DATE, EWB_GENERATED_BY, INV_NO, INV_DATE, 
                                     REJ_STATUS, AUD_DATE, UPD_USER, UPD_DATE,UPD_BRANCH,EWB_EXTEND_LOC FROM CT_EWB_EDI 
-                                    WHERE EWB_NO='" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' AND EWB_GENERATED_BY 
+                                    WHERE EWB_NO='" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' AND EWB_GENERATED_BY 
                                     IS NOT NULL ";
                                     oper.sqinsert(Query);
 
                                     Query = @"UPDATE CT_EWB_EDI SET UPD_BRANCH='SYS', UPD_USER='CX',UPD_DATE=cast(to_char(now(),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP), 
                                     EWB_VALID_DATE=to_date('" + dt.ToString() + "','" + format + @"') 
-                                    WHERE EWB_NO='" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' 
+                                    WHERE EWB_NO='" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' 
                                     AND EWB_GENERATED_BY IS NOT NULL ";
                                     oper.sqinsert(Query);
 
                                     Query = @"UPDATE CT_EXTEND_EWB_SYS SET UPD_DATE=cast(to_char(now(),'dd-MON-yyyy hh:mi:ss') as TIMESTAMP) 
-                                    WHERE EWB_NO='" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' and  UPD_DATE IS NULL";
+                                    WHERE EWB_NO='" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' and  UPD_DATE IS NULL";
                                     oper.sqinsert(Query);
                                 }
                             }
@@ -991,22 +956,17 @@ namespace CargoExchangeEway.Controllers
                                     try
                                     {
 
-                                        JavaScriptSerializer jc = new JavaScriptSerializer();
-
                                         Task<string> result = content.ReadAsStringAsync();
-                                        Models.ResponseError valid = new Models.ResponseError();
                                         resp = result.Result;
-                                        valid = new JavaScriptSerializer().Deserialize<Models.ResponseError>(result.Result);
-                                        string Msg = "";
-
-                                        Msg = valid.error.message.Trim();
-                                        Query = @"UPDATE CT_EXTEND_EWB_SYS SET UPD_DATE=sysdate,STATUS_MESSAGE='" + SqlSafe(Msg) + @"' WHERE EWB_NO='" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' and  UPD_DATE IS NULL";
+                                        Models.ResponseError valid = new JavaScriptSerializer().Deserialize<Models.ResponseError>(result.Result);
+                                        string Msg = valid.error.message.Trim();
+                                        Query = @"UPDATE CT_EXTEND_EWB_SYS SET UPD_DATE=sysdate,STATUS_MESSAGE='" + SqlSafe(Msg) + @"' WHERE EWB_NO='" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' and  UPD_DATE IS NULL";
                                         oper.sqedit(Query);
                                     }
                                     finally
                                     {
                                         if (content != null)
-                                            ((IDisposable)content).Dispose();
+                                            content.Dispose();
                                     }
                                 }
                             }
@@ -1039,7 +999,6 @@ namespace CargoExchangeEway.Controllers
                 oper.Trans_Commit();
                 int maxRetryAttempts = 3;
                 TimeSpan delayOnRetry = TimeSpan.FromSeconds(5);
-                HttpClient _HttpClient = new HttpClient();
                 Common.Base.RetryOnException(maxRetryAttempts, delayOnRetry, ConfigurationManager.AppSettings["CxInterfaceUrl"] + "ExtendFallBack");
 
             }
@@ -1050,47 +1009,46 @@ namespace CargoExchangeEway.Controllers
         public void ExtendEwayBillValidityInstock(operation oper)
         {
 
-            DataSet connection = new DataSet();
+            DataSet pendingBills = new DataSet();
             string Token = "";
-            Int32 connCount = 0;
+            Int32 gstinCount = 0;
             string payLoad = string.Empty;
             string resp = string.Empty;
             string Query = string.Empty;
             string EwbNoBInd = string.Empty;
             try
             {
-                DataSet _DsGstin = new DataSet();
-                _DsGstin = Common.Base.GetValidityGSTIN("1", "1", oper);
+                DataSet _DsGstin = Common.Base.GetValidityGSTIN("1", "1", oper);
 
-                foreach (DataRow drstn in _DsGstin.Tables[0].Rows)
+                foreach (DataRow gstinRow in _DsGstin.Tables[0].Rows)
                 {
-                    if (connCount == 0)
+                    if (gstinCount == 0)
                     {
                         Token = Common.ApiCall.GetToken();
                     }
-                    connCount++;
-                    connection = Common.Base.GetEwayBill_PARTB_Data(drstn["GSTIN_DESCP"].ToString().Split('>')[0].Trim(), oper);
+                    gstinCount++;
+                    pendingBills = Common.Base.GetEwayBill_PARTB_Data(gstinRow["GSTIN_DESCP"].ToString().Split('>')[0].Trim(), oper);
 
-                    for (int i = 0; i < connection.Tables[0].Rows.Count; i++)
+                    for (int i = 0; i < pendingBills.Tables[0].Rows.Count; i++)
                     {
                         oper.Trans_Begin();
                         if (Token != string.Empty)
                         {
                             Models.ExtendEwayBillInstock ex = new Models.ExtendEwayBillInstock();
 
-                            ex.fromPlace = connection.Tables[0].Rows[i]["FROM_LOCATION"].ToString();
-                            ex.fromState = Convert.ToInt32(connection.Tables[0].Rows[i]["FROM_STATE_CODE"].ToString());
-                            ex.remainingDistance = Convert.ToInt32(connection.Tables[0].Rows[i]["KM"].ToString());
-                            ex.fromPincode = connection.Tables[0].Rows[i]["FROM_PINCODE"].ToString();
-                            ex.addressLine1 = connection.Tables[0].Rows[i]["ADDRESS"].ToString();
-                            ex.addressLine2 = connection.Tables[0].Rows[i]["ADDRESS"].ToString();
-                            ex.addressLine3 = connection.Tables[0].Rows[i]["ADDRESS"].ToString();
+                            ex.fromPlace = pendingBills.Tables[0].Rows[i]["FROM_LOCATION"].ToString();
+                            ex.fromState = Convert.ToInt32(pendingBills.Tables[0].Rows[i]["FROM_STATE_CODE"].ToString());
+                            ex.remainingDistance = Convert.ToInt32(pendingBills.Tables[0].Rows[i]["KM"].ToString());
+                            ex.fromPincode = pendingBills.Tables[0].Rows[i]["FROM_PINCODE"].ToString();
+                            ex.addressLine1 = pendingBills.Tables[0].Rows[i]["ADDRESS"].ToString();
+                            ex.addressLine2 = pendingBills.Tables[0].Rows[i]["ADDRESS"].ToString();
+                            ex.addressLine3 = pendingBills.Tables[0].Rows[i]["ADDRESS"].ToString();
 
                             payLoad = new JavaScriptSerializer().Serialize(ex);
                             payLoad = payLoad.Replace(@"\", "").Replace(":\"{", ":{").Replace("}\",", "},");
-                            EwbNoBInd = connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim();
+                            EwbNoBInd = pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim();
 
-                            HttpResponseMessage responseMessage = Common.ApiCall.PutRequestCargoEx("/v2/eway-bill/" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + "/extend-validity", ex, Token);
+                            HttpResponseMessage responseMessage = Common.ApiCall.PutRequestCargoEx("/v2/eway-bill/" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + "/extend-validity", ex, Token);
 
                             if (responseMessage.IsSuccessStatusCode)
                             {
@@ -1118,18 +1076,18 @@ namespace CargoExchangeEway.Controllers
                                     EWB_GENERATED_BY, INV_NO, INV_DATE, REJ_STATUS, AUD_DATE, UPD_USER, UPD_DATE,UPD_BRANCH,EWB_EXTEND_LOC)  
                                     SELECT DIV_CODE, BRANCH_GSTIN, EWB_NO, EWB_DATE, EWB_VALID_DATE, EWB_GENERATED_BY, INV_NO, INV_DATE, 
                                     REJ_STATUS, AUD_DATE, UPD_USER, UPD_DATE,UPD_BRANCH,EWB_EXTEND_LOC FROM CT_EWB_EDI 
-                                    WHERE EWB_NO='" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' AND EWB_GENERATED_BY 
+                                    WHERE EWB_NO='" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' AND EWB_GENERATED_BY 
                                     IS NOT NULL AND EWB_VALID_DATE IS NOT NULL";
                                     oper.sqinsert(Query);
 
                                     Query = @"UPDATE CT_EWB_EDI SET UPD_BRANCH='SYS', UPD_USER='CX',UPD_DATE=sysdate, 
                                     EWB_VALID_DATE=to_date('" + dt.ToString() + "','" + format + @"') 
-                                    WHERE EWB_NO='" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' 
+                                    WHERE EWB_NO='" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' 
                                     AND EWB_GENERATED_BY IS NOT NULL";
                                     oper.sqinsert(Query);
 
                                     Query = @"UPDATE CT_EXTEND_EWB_SYS SET UPD_DATE=sysdate 
-                                    WHERE EWB_NO='" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' and  UPD_DATE IS NULL";
+                                    WHERE EWB_NO='" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' and  UPD_DATE IS NULL";
                                     oper.sqinsert(Query);
                                 }
                             }
@@ -1140,23 +1098,18 @@ namespace CargoExchangeEway.Controllers
                                     try
                                     {
 
-                                        JavaScriptSerializer jc = new JavaScriptSerializer();
-
                                         Task<string> result = content.ReadAsStringAsync();
-                                        Models.ResponseError valid = new Models.ResponseError();
                                         resp = result.Result;
-                                        valid = new JavaScriptSerializer().Deserialize<Models.ResponseError>(result.Result);
-                                        string Msg = "";
-
-                                        Msg = valid.error.message.Trim();
+                                        Models.ResponseError valid = new JavaScriptSerializer().Deserialize<Models.ResponseError>(result.Result);
+                                        string Msg = valid.error.message.Trim();
                                        
-                                        Query = @"UPDATE CT_EXTEND_EWB_SYS SET UPD_DATE=sysdate,STATUS_MESSAGE='" + SqlSafe(Msg) + @"' WHERE EWB_NO='" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' and  UPD_DATE IS NULL";
+                                        Query = @"UPDATE CT_EXTEND_EWB_SYS SET UPD_DATE=sysdate,STATUS_MESSAGE='" + SqlSafe(Msg) + @"' WHERE EWB_NO='" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' and  UPD_DATE IS NULL";
                                         oper.sqedit(Query);
                                     }
                                     finally
                                     {
                                         if (content != null)
-                                            ((IDisposable)content).Dispose();
+                                            content.Dispose();
                                     }
                                 }
                             }
@@ -1189,7 +1142,6 @@ namespace CargoExchangeEway.Controllers
                 oper.Trans_Commit();
                 int maxRetryAttempts = 3;
                 TimeSpan delayOnRetry = TimeSpan.FromSeconds(5);
-                HttpClient _HttpClient = new HttpClient();
                 Common.Base.RetryOnException(maxRetryAttempts, delayOnRetry, ConfigurationManager.AppSettings["CxInterfaceUrl"] + "ExtendFallBack");
 
             }
@@ -1202,9 +1154,9 @@ namespace CargoExchangeEway.Controllers
         public HttpResponseMessage Extendfallback(bool retry = false)
         {
             operation oper = new operation();
-            DataSet connection = new DataSet();
+            DataSet pendingBills = new DataSet();
             string Token = "";
-            Int32 connCount = 0;
+            Int32 gstinCount = 0;
             string payLoad = string.Empty;
             string resp = string.Empty;
             string Query = string.Empty;
@@ -1212,36 +1164,35 @@ namespace CargoExchangeEway.Controllers
             try
             {
 
-                DataSet _DsGstin = new DataSet();
-                _DsGstin = Common.Base.GetValidityGSTIN("1", "1", oper);
+                DataSet _DsGstin = Common.Base.GetValidityGSTIN("1", "1", oper);
 
-                foreach (DataRow drstn in _DsGstin.Tables[0].Rows)
+                foreach (DataRow gstinRow in _DsGstin.Tables[0].Rows)
                 {
-                    if (connCount == 0)
+                    if (gstinCount == 0)
                     {
                         Token = Common.ApiCall.GetToken();
                     }
-                    connCount++;
-                    connection = Common.Base.GetEwayBill_PARTB_Data(drstn["GSTIN_DESCP"].ToString().Split('>')[0].Trim(), oper);
+                    gstinCount++;
+                    pendingBills = Common.Base.GetEwayBill_PARTB_Data(gstinRow["GSTIN_DESCP"].ToString().Split('>')[0].Trim(), oper);
 
-                    for (int i = 0; i < connection.Tables[0].Rows.Count; i++)
+                    for (int i = 0; i < pendingBills.Tables[0].Rows.Count; i++)
                     {
                         oper.Trans_Begin();
                         if (Token != string.Empty)
                         {
                             Models.ExtendEwayBill ex = new Models.ExtendEwayBill();
-                            ex.vehicleNo = connection.Tables[0].Rows[i]["LORRY_REGIS_NO"].ToString();
-                            ex.fromPlace = connection.Tables[0].Rows[i]["FROM_LOCATION"].ToString();
-                            ex.fromState = Convert.ToInt32(connection.Tables[0].Rows[i]["FROM_STATE_CODE"].ToString());
-                            ex.remainingDistance = Convert.ToInt32(connection.Tables[0].Rows[i]["KM"].ToString());
-                            ex.fromPincode = connection.Tables[0].Rows[i]["FROM_PINCODE"].ToString();
+                            ex.vehicleNo = pendingBills.Tables[0].Rows[i]["LORRY_REGIS_NO"].ToString();
+                            ex.fromPlace = pendingBills.Tables[0].Rows[i]["FROM_LOCATION"].ToString();
+                            ex.fromState = Convert.ToInt32(pendingBills.Tables[0].Rows[i]["FROM_STATE_CODE"].ToString());
+                            ex.remainingDistance = Convert.ToInt32(pendingBills.Tables[0].Rows[i]["KM"].ToString());
+                            ex.fromPincode = pendingBills.Tables[0].Rows[i]["FROM_PINCODE"].ToString();
 
 
                             payLoad = new JavaScriptSerializer().Serialize(ex);
                             payLoad = payLoad.Replace(@"\", "").Replace(":\"{", ":{").Replace("}\",", "},");
-                            EwbNoBInd = connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim();
+                            EwbNoBInd = pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim();
 
-                            HttpResponseMessage responseMessage = Common.ApiCall.PutRequestCargoEx("/v2/eway-bill/" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + "/extend-validity", ex, Token);
+                            HttpResponseMessage responseMessage = Common.ApiCall.PutRequestCargoEx("/v2/eway-bill/" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + "/extend-validity", ex, Token);
 
                             if (responseMessage.IsSuccessStatusCode)
                             {
@@ -1269,18 +1220,18 @@ namespace CargoExchangeEway.Controllers
                                     EWB_GENERATED_BY, INV_NO, INV_DATE, REJ_STATUS, AUD_DATE, UPD_USER, UPD_DATE,UPD_BRANCH,EWB_EXTEND_LOC)  
                                     SELECT DIV_CODE, BRANCH_GSTIN, EWB_NO, EWB_DATE, EWB_VALID_DATE, EWB_GENERATED_BY, INV_NO, INV_DATE, 
                                     REJ_STATUS, AUD_DATE, UPD_USER, UPD_DATE,UPD_BRANCH,EWB_EXTEND_LOC FROM CT_EWB_EDI 
-                                    WHERE EWB_NO='" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' AND EWB_GENERATED_BY 
+                                    WHERE EWB_NO='" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' AND EWB_GENERATED_BY 
                                     IS NOT NULL AND EWB_VALID_DATE IS NOT NULL";
                                     oper.sqinsert(Query);
 
                                     Query = @"UPDATE CT_EWB_EDI SET UPD_BRANCH='SYS', UPD_USER='CX',UPD_DATE=sysdate, 
                                     EWB_VALID_DATE=to_date('" + dt.ToString() + "','" + format + @"') 
-                                    WHERE EWB_NO='" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' 
+                                    WHERE EWB_NO='" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' 
                                     AND EWB_GENERATED_BY IS NOT NULL AND EWB_VALID_DATE IS NOT NULL";
                                     oper.sqinsert(Query);
 
                                     Query = @"UPDATE CT_EXTEND_EWB_SYS SET UPD_DATE=sysdate 
-                                    WHERE EWB_NO='" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' and  UPD_DATE IS NULL";
+                                    WHERE EWB_NO='" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' and  UPD_DATE IS NULL";
                                     oper.sqinsert(Query);
                                 }
                             }
@@ -1291,22 +1242,17 @@ namespace CargoExchangeEway.Controllers
                                     try
                                     {
 
-                                        JavaScriptSerializer jc = new JavaScriptSerializer();
-
                                         Task<string> result = content.ReadAsStringAsync();
-                                        Models.ResponseError valid = new Models.ResponseError();
                                         resp = result.Result;
-                                        valid = new JavaScriptSerializer().Deserialize<Models.ResponseError>(result.Result);
-                                        string Msg = "";
-
-                                        Msg = valid.error.message.Trim();
-                                        Query = @"UPDATE CT_EXTEND_EWB_SYS SET UPD_DATE=sysdate,STATUS_MESSAGE='" + SqlSafe(Msg) + @"' WHERE EWB_NO='" + connection.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' and  UPD_DATE IS NULL";
+                                        Models.ResponseError valid = new JavaScriptSerializer().Deserialize<Models.ResponseError>(result.Result);
+                                        string Msg = valid.error.message.Trim();
+                                        Query = @"UPDATE CT_EXTEND_EWB_SYS SET UPD_DATE=sysdate,STATUS_MESSAGE='" + SqlSafe(Msg) + @"' WHERE EWB_NO='" + pendingBills.Tables[0].Rows[i]["EWB_NO"].ToString().Trim() + @"' and  UPD_DATE IS NULL";
                                         oper.sqedit(Query);
                                     }
                                     finally
                                     {
                                         if (content != null)
-                                            ((IDisposable)content).Dispose();
+                                            content.Dispose();
                                     }
                                 }
                             }
@@ -1341,7 +1287,6 @@ namespace CargoExchangeEway.Controllers
                 oper.Trans_Commit();
                 int maxRetryAttempts = 1;
                 TimeSpan delayOnRetry = TimeSpan.FromSeconds(5);
-                HttpClient _HttpClient = new HttpClient();
                 if (!retry)
                 {
                     Common.Base.RetryOnException(maxRetryAttempts, delayOnRetry, ConfigurationManager.AppSettings["CxInterfaceUrl"] + "ExtendFallBack?retry=true");
@@ -1366,9 +1311,7 @@ namespace CargoExchangeEway.Controllers
                 FROM CT_EXTEND_EWB_SYS A WHERE TRUNC(EWB_VALID_DATE)=trunc(sysdate)
                 AND UPD_DATE IS NOT NULL AND STATUS_MESSAGE IS NOT NULL
                 AND EXISTS(SELECT 'X' FROM CT_EWB_EDI B WHERE A.EWB_NO=B.EWB_NO AND TRUNC(B.EWB_VALID_DATE)=trunc(sysdate))";
-            DataSet _dataset = new DataSet();
-
-            _dataset = oper.DTSET(Query);
+            DataSet _dataset = oper.DTSET(Query);
             string subject = string.Empty;
             string content = string.Empty;
             subject = "Details Of EwayBill which is not extened today. ";
@@ -1473,9 +1416,6 @@ namespace CargoExchangeEway.Controllers
 
 
             _dataset.Clear();
-            cc = "";
-            drop = "";
-            content = "";
         }
 
         [NonAction]
@@ -1486,9 +1426,7 @@ namespace CargoExchangeEway.Controllers
             string Query = @"SELECT * FROM CT_EXTEND_EWB_SYS WHERE TRUNC(EWB_VALID_DATE)=TRUNC(SYSDATE)-1
                       AND STATUS_MESSAGE<>'You Cannot Extend as EWB can be Extended only 8 hour before or after w.r.t Validity of EWB..!!'
                       order by EWB_GSTIN,EWB_NO";
-            DataSet _dataset = new DataSet();
-
-            _dataset = oper.DTSET(Query);
+            DataSet _dataset = oper.DTSET(Query);
             string subject = string.Empty;
             string content = string.Empty;
             subject = "Details Of EwayBill which is not extened today. ";
@@ -1593,9 +1531,6 @@ namespace CargoExchangeEway.Controllers
 
 
             _dataset.Clear();
-            cc = "";
-            drop = "";
-            content = "";
         }
         #region update vheicle part B
         [Route("EwayBillPartB")]
@@ -1603,11 +1538,11 @@ namespace CargoExchangeEway.Controllers
         public HttpResponseMessage EwayBillPartB(string EwbNo, string VehicleNo, string FromPlace, string FromState, string cnsdate, string Reason)
         {
             string payLoad = string.Empty;
-            string Token = Token = Common.ApiCall.GetToken(); string EwbLogNoBInd = string.Empty;
+            string Token = Common.ApiCall.GetToken();
             string resp = string.Empty;
             PartBUpd ex = new PartBUpd();
             ex.vehicleType = "R";
-            ex.transMode = Convert.ToInt32("1");
+            ex.transMode = 1;
             ex.vehicleNo = VehicleNo.Trim();
             ex.fromPlace = FromPlace;
             ex.fromState = Convert.ToInt32(FromState);
@@ -1639,12 +1574,9 @@ namespace CargoExchangeEway.Controllers
                     using (HttpContent content = responseMessage.Content)
                     {
 
-                        JavaScriptSerializer jc = new JavaScriptSerializer();
-
                         Task<string> result = content.ReadAsStringAsync();
-                        ResponseError valid = new ResponseError();
                         resp = result.Result;
-                        valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
+                        ResponseError valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
 
                         return Request.CreateResponse(HttpStatusCode.ExpectationFailed, valid);
                     }
@@ -1707,12 +1639,9 @@ namespace CargoExchangeEway.Controllers
                     using (HttpContent content = responseMessage.Content)
                     {
 
-                        JavaScriptSerializer jc = new JavaScriptSerializer();
-
                         Task<string> result = content.ReadAsStringAsync();
-                        ResponseError valid = new ResponseError();
                         resp = result.Result;
-                        valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
+                        ResponseError valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
 
                         return Request.CreateResponse(HttpStatusCode.ExpectationFailed, valid);
                     }
@@ -1769,12 +1698,9 @@ namespace CargoExchangeEway.Controllers
                     using (HttpContent content = responseMessage.Content)
                     {
 
-                        JavaScriptSerializer jc = new JavaScriptSerializer();
-
                         Task<string> result = content.ReadAsStringAsync();
-                        ResponseError valid = new ResponseError();
                         resp = result.Result;
-                        valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
+                        ResponseError valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
 
                         return Request.CreateResponse(HttpStatusCode.ExpectationFailed, valid);
                     }
@@ -1793,16 +1719,8 @@ namespace CargoExchangeEway.Controllers
         [Route("ConsolidateEway")]
         public HttpResponseMessage ConsolidateEway(Consolidate consi)
         {
-            #region variable Declaration
-            string Message = string.Empty;
-            string Token = string.Empty;
-            string Query = string.Empty;
-            DataSet _ds = new DataSet();
-            string resp = string.Empty;
-            #endregion
             try
             {
-                Models.Validation valid = new Models.Validation();
                 if (consi.fromPlace == null || consi.fromPlace == string.Empty)
                 {
                     ResponseError.Error n = new ResponseError.Error();
@@ -1874,23 +1792,19 @@ namespace CargoExchangeEway.Controllers
                 else
 
                 {
-                    UserError uerror = new UserError();
                     using (HttpContent content = responseMessage.Content)
                     {
                         try
                         {
 
-                            JavaScriptSerializer jc = new JavaScriptSerializer();
-
                             Task<string> result = content.ReadAsStringAsync();
-                            ResponseError valid4 = new ResponseError();
-                            valid4 = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
-                            return Request.CreateResponse(HttpStatusCode.OK, valid4);
+                            ResponseError valid = new JavaScriptSerializer().Deserialize<ResponseError>(result.Result);
+                            return Request.CreateResponse(HttpStatusCode.OK, valid);
                         }
                         finally
                         {
                             if (content != null)
-                                ((IDisposable)content).Dispose();
+                                content.Dispose();
                         }
                     }
                 }
