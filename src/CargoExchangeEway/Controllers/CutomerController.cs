@@ -23,7 +23,7 @@ namespace CargoExchangeEway.Controllers
         [HttpGet]
         public HttpResponseMessage GetCNSDetails(string PanNumber, string BranchCode)
         {
-            operation objcls = new operation();
+            operation oper = new operation();
 
             if (PanNumber == null)
             {
@@ -119,7 +119,7 @@ namespace CargoExchangeEway.Controllers
                     "                    and trunc(track_Date) <= trunc(dly_date)\r\n" +
                     "                    ) where rrnk=1\r\n" +
                     "                    order by status)";
-                DataSet ds = objcls.DTSET(strsql);
+                DataSet ds = oper.DTSET(strsql);
                 List<CustomerCns> lst = new List<CustomerCns>();
                 foreach (DataRow item in ds.Tables[0].Rows)
                 {
@@ -152,7 +152,7 @@ namespace CargoExchangeEway.Controllers
 
         [HttpPost]
         [Route("Get_ConsignmentTracking")]
-        public classTracking.TrackDetailDataResult GetCNSDetails(classTracking.CNS_TrackDetailParam CNS_TrackDetailParam)
+        public classTracking.TrackDetailDataResult GetConsignmentTracking(classTracking.CNS_TrackDetailParam CNS_TrackDetailParam)
         {
             try
             {
@@ -173,9 +173,9 @@ namespace CargoExchangeEway.Controllers
 
                 string strFull_Status_Flag = CNS_TrackDetailParam.Request.Full_Status_Flag != null ? CNS_TrackDetailParam.Request.Full_Status_Flag.ToString().ToUpper().Trim() : "Y";
 
-                var val = Request.Headers.Contains("App_AuthToken") ? Request.Headers.GetValues("App_AuthToken").First() : null;
-                var val1 = Request.Headers.Contains("App_IP_Address") ? Request.Headers.GetValues("App_IP_Address").First() : null;
-                if (val == null)
+                string authtoken = Request.Headers.Contains("App_AuthToken") ? Request.Headers.GetValues("App_AuthToken").First() : null;
+                string header_IP = Request.Headers.Contains("App_IP_Address") ? Request.Headers.GetValues("App_IP_Address").First() : null;
+                if (authtoken == null)
                 {
                     objResultStatus.STATUS = "ERROR";
                     objResultStatus.MESSAGE = "Auth Token Missing !";
@@ -186,7 +186,7 @@ namespace CargoExchangeEway.Controllers
                     return objData;
                 }
 
-                if (val1 == null)
+                if (header_IP == null)
                 {
                     objResultStatus.STATUS = "ERROR";
                     objResultStatus.MESSAGE = "IP Address Missing !";
@@ -197,8 +197,8 @@ namespace CargoExchangeEway.Controllers
                     return objData;
                 }
 
-                var val11 = Request.Headers.Contains("PAN_NO") ? Request.Headers.GetValues("PAN_NO").First() : null;
-                if (val11 == null)
+                string header_PanNo = Request.Headers.Contains("PAN_NO") ? Request.Headers.GetValues("PAN_NO").First() : null;
+                if (header_PanNo == null)
                 {
                     objResultStatus.STATUS = "ERROR";
                     objResultStatus.MESSAGE = "PAN NO Missing !";
@@ -208,11 +208,6 @@ namespace CargoExchangeEway.Controllers
                     objData.Response = objResultStatus;
                     return objData;
                 }
-
-                string header_PanNo = Request.Headers.GetValues("PAN_NO").First();
-                string authtoken = Request.Headers.GetValues("App_AuthToken").First();
-                string header_IP = Request.Headers.GetValues("App_IP_Address").First();
-
 
                 string strParam = "{\"Request\": {\"DivisionCode\": \"" + strDivisionCode + "\", " +
                                         "\"CNS_No\": \"" + strCNS_No + "\", " +
@@ -293,10 +288,7 @@ namespace CargoExchangeEway.Controllers
 
                 using (var streamReader = new StreamReader(request.GetResponse().GetResponseStream()))
                 {
-                    string data = "";
-                    var responseBody = (data = streamReader.ReadToEnd());
-
-                    return responseBody;
+                    return streamReader.ReadToEnd();
                 }
             }
             catch (Exception)
