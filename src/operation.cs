@@ -153,8 +153,6 @@ public class operation
             cmd.Parameters.Add(ItemParameter);
         }
 
-        ad = new NpgsqlDataAdapter();
-
         ad.SelectCommand = cmd;
         ad.Fill(dt);
         return dt;

@@ -37,8 +37,7 @@ namespace CargoExchangeEway.Filters
             string message = "";
             string color = "Black";
 
-            string message1 = "<table width='80%'> <tr><td style='font-family: Verdana; font-size: 12px;'>Dear Admin ,<br/><br/></td></tr> <tr><td style='font-family: Verdana; font-size:12px;'>Eway Bill Api Error Found  in Url:  " + parameters + "  </td></tr>  </table><br/>";
-            message += message1;
+            message += "<table width='80%'> <tr><td style='font-family: Verdana; font-size: 12px;'>Dear Admin ,<br/><br/></td></tr> <tr><td style='font-family: Verdana; font-size:12px;'>Eway Bill Api Error Found  in Url:  " + parameters + "  </td></tr>  </table><br/>";
             message += "<table border='1' width='800px' cellpadding='5' cellsapcing='2' style='border-collapse:collapse; border:1px solid Darkgray;'>";
             message += "<tr bgcolor='#CEE3F6'>";
             message += "<td style='font-size: 12px; border:1px solid Darkgray; font-family: Verdana;'>Parameters </td>";
@@ -56,16 +55,16 @@ namespace CargoExchangeEway.Filters
 
             objmail.MailSend(subject, "admin@alerts.example", "", "", "Cargo Exchange Eway Api", message);
 
-            var message11 = new CargoExchangeEway.Models.Message();
+            var errorMessage = new CargoExchangeEway.Models.Message();
             var validation = new CargoExchangeEway.Models.Validation();
 
-            message11.message = actionExecutedContext.Exception.Message.ToString();
-            message11.code = 500;
+            errorMessage.message = actionExecutedContext.Exception.Message.ToString();
+            errorMessage.code = 500;
             validation.status = false;
-            validation.message = message11;
+            validation.message = errorMessage;
 
             var request = actionExecutedContext.ActionContext.Request;
-            actionExecutedContext.Response = request.CreateResponse(HttpStatusCode.BadRequest, (validation));
+            actionExecutedContext.Response = request.CreateResponse(HttpStatusCode.BadRequest, validation);
         }
     }
 }
